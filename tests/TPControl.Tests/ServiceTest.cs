@@ -11,7 +11,7 @@ namespace TPControl.Tests {
 	/// 各テストで空のレジストリと新しい模擬サービス(stubs/TPService)を用意する
 	/// </summary>
 	public abstract class ServiceTest : IDisposable {
-		protected static readonly string RegistryPath = Path.Combine( Path.GetTempPath(), "TPControl.Tests." + Process.GetCurrentProcess().Id );
+		private static readonly string RegistryPath = Path.Combine( Path.GetTempPath(), "TPControl.Tests." + Process.GetCurrentProcess().Id );
 		protected readonly TPControlAPI.TPControl tp = new TPControlAPI.TPControl();
 		private readonly Process service;
 
