@@ -80,8 +80,7 @@ namespace TPService {
 			devices.Add( NewUSB( 0, true ) );
 			devices.Add( NewUSB( 1, false ) );
 			for( int i = 0; i < 4; i++ ) {
-				Device serial = new Device { Type = DeviceTypes.SERIAL, ID = i };
-				devices.Add( serial );
+				devices.Add( new Device { Type = DeviceTypes.SERIAL, ID = i } );
 			}
 			foreach( Device dev in devices ) {
 				dev.InstallRegistry();
