@@ -113,7 +113,7 @@ namespace TPService {
 
 		/// <summary>接続ごとに要求を受けて応答する</summary>
 		static void Serve( TcpClient client ) {
-			BinaryFormatter formatter = new BinaryFormatter();
+			BinaryFormatter formatter = new BinaryFormatter { Binder = new IPCBinder() };
 			using( client ) {
 				BufferedStream stream = new BufferedStream( client.GetStream() );
 				try {

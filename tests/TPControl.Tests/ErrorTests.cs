@@ -1,11 +1,17 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using GlobalCommon.DefaultValue;
+using GlobalCommon.ProcessConnection;
 using GlobalCommon.RegistryRap;
 using TPControlAPI;
 using Xunit;
 
 namespace TPControl.Tests {
 	/// <summary>
-	/// サービスが動いていない場合
+	/// サービスが動いていない、または応答が不正な場合
 	/// </summary>
 	public class NoServiceTests {
 		[Fact]
@@ -17,6 +23,35 @@ namespace TPControl.Tests {
 			Assert.Equal( ErrorCodes.TPER_SERVICE_CONNECT_ERROR, tp.GetDeviceList( ref list, ref num ) );
 			Assert.Equal( ErrorCodes.TPER_SERVICE_CONNECT_ERROR, tp.GetBeepStatus( 0x00, ref enable ) );
 			Assert.Equal( ErrorCodes.TPER_SERVICE_CONNECT_ERROR, tp.RegisterApiError( 0x00, IntPtr.Zero ) );
+		}
+
+		[Fact]
+		public void ReplyHoldingNoMessageType_IsRefused() {
+			// サービスの代わりに、メッセージ以外の型を含む応答を返す
+			TcpListener listener = new TcpListener( IPAddress.Loopback, IPCDefault.Port );
+			listener.Start();
+			Thread service = new Thread( () => {
+				try {
+					using( TcpClient client = listener.AcceptTcpClient() ) {
+						BinaryFormatter formatter = new BinaryFormatter();
+						while( true ) {
+							formatter.Deserialize( client.GetStream() );
+							formatter.Serialize( client.GetStream(), new DriverResponse { Result = true, ExValue = new object[] { new Version( 1, 0 ) } } );
+						}
+					}
+				} catch( Exception ) {
+					// 切断
+				}
+			} );
+			service.Start();
+			int[] list = null;
+			int num = 0;
+			try {
+				Assert.Equal( ErrorCodes.TPER_SERVICE_CONNECT_ERROR, new TPControlAPI.TPControl().GetDeviceList( ref list, ref num ) );
+			} finally {
+				listener.Stop();
+				service.Join();
+			}
 		}
 	}
 
