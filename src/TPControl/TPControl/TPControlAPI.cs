@@ -56,7 +56,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetDeviceList IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			//DeviceType.GetValues()でデバイスを探す
@@ -86,7 +86,7 @@ namespace TPControlAPI {
 
 			if (devNum < addnum || devList.Length < addnum) {
 				Utility.DbgLog("TPControlAPI(Error):GetDeviceList buffer too small.[count:{0}, bufsize:{1}]", addnum, devNum);
-				return -2147483630;
+				return ErrorCodes.TPER_REGISTRY_BUFFER_TOO_SMALL;
 			}
 
 			foreach (DeviceState i in devicelist) {
@@ -120,7 +120,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -128,7 +128,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -153,7 +153,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//デバイスステータス取得
@@ -162,7 +162,7 @@ namespace TPControlAPI {
 						USBRegistryRapper temp = new USBRegistryRapper( dev.ID );
 						if( temp.LoadRegistry() == false ) {
 							Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus registry load failed." );
-							return -2147483644;
+							return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 						}
 						if( temp.DriverEnable == false ) {
 							statusCode = 1;
@@ -174,7 +174,7 @@ namespace TPControlAPI {
 						SerialRegistryRapper temp2 = new SerialRegistryRapper( dev.ID );
 						if( temp2.LoadRegistry() == false ) {
 							Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus registry load failed." );
-							return -2147483644;
+							return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 						}
 						if( temp2.DriverEnable == false ) {
 							statusCode = 1;
@@ -190,12 +190,12 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 					statusCode = (int)response.DeviceAct;
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -221,7 +221,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):DeviceReset device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -229,7 +229,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):DeviceReset IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -254,7 +254,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):DeviceReset target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.RESET, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -262,11 +262,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):DeviceReset DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):DeviceReset DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -293,7 +293,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetTouchEventStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -301,7 +301,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetTouchEventStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -326,7 +326,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetTouchEventStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.GET_TP_EVENT_MODE, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -334,12 +334,12 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):GetTouchEventStatus DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 					enable = response.Value[0].TPEventEnable;
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):GetTouchEventStatus DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -366,7 +366,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):SetTouchEventStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -374,7 +374,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetTouchEventStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -399,7 +399,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetTouchEventStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.SET_TP_EVENT_MODE, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -408,12 +408,12 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetTouchEventStatus DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 					enable = response.Value[0].TPEventEnable;
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetTouchEventStatus DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -440,7 +440,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -448,7 +448,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -473,7 +473,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				enable = dev.FirmwareCalibrating;
@@ -502,7 +502,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -510,7 +510,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -535,13 +535,13 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//EEPROMを持っていない
 				if( dev.EEPROMEnable == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus device don't have EEPROM.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				//すでに指定されたEEPROM状態
@@ -563,7 +563,7 @@ namespace TPControlAPI {
 				
 				if( temp == null || temp.LoadRegistry() == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus registry open failed.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483644;
+					return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 				}
 
 				//EEPROMキャリブレーション情報を変更
@@ -572,7 +572,7 @@ namespace TPControlAPI {
 				//レジストリ情報を保存
 				if( temp.WriteRegistry(false) == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus registry save failed.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483643;
+					return ErrorCodes.TPER_REGISTRY_STORE_FAILED;
 				}
 
 				//レジストリ情報を再読み込み & キャリブレーション情報を反映
@@ -581,11 +581,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus registry reload request failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus registry reload request exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 				//キャリブレーションをデフォルトに戻す
@@ -594,11 +594,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus calibration on default request failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMStatus calibration on default request exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 			} finally {
@@ -626,7 +626,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetBeepStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -634,7 +634,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetBeepStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -659,7 +659,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetBeepStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				// レジストリ情報取得
@@ -675,7 +675,7 @@ namespace TPControlAPI {
 
 				if( temp == null || temp.LoadRegistry() == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetBeepStatus registry open failed.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483644;
+					return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 				}
 
 				enable = temp.BeepEnable;
@@ -704,7 +704,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):SetBeepStatus device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -712,7 +712,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetBeepStatus IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -737,7 +737,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetBeepStatus target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				// レジストリ情報取得
@@ -753,7 +753,7 @@ namespace TPControlAPI {
 
 				if( temp == null || temp.LoadRegistry() == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetBeepStatus registry open failed.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483644;
+					return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 				}
 
 				//すでに指定されたビープ音状態
@@ -768,7 +768,7 @@ namespace TPControlAPI {
 				//レジストリ情報を保存
 				if( temp.WriteRegistry(false) == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetBeepStatus registry save failed.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483643;
+					return ErrorCodes.TPER_REGISTRY_STORE_FAILED;
 				}
 
 				//レジストリ情報を再読み込み
@@ -777,11 +777,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetBeepStatus DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetBeepStatus DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 			} finally {
@@ -811,7 +811,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetDeviceID IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -835,13 +835,13 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetDeviceID target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//指定されたデバイスがシリアルであるか、USBのハードウェアインターフェースであるか
 				if(( TPControlUtility.DEVINFO2TYPE( device ) != (int)DeviceTypes.USB ) ){
 					Utility.DbgLog("TPControlAPI(Error):GetDeviceID device does not support ID.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				id = TPControlUtility.DEVINFO2ID( device );
@@ -871,7 +871,7 @@ namespace TPControlAPI {
 
 			if( ( newId < 0 ) || ( 4 <= newId ) ) {
 				Utility.DbgLog("TPControlAPI(Error):SetDeviceID newId is out of range.[type:{0}, id:{1}, newId:{2}]", TPControlUtility.DEVINFO2TYPE(device), old_id, newId);
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 			try {
@@ -879,7 +879,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetDeviceID IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -904,19 +904,19 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetDeviceID target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//指定されたデバイスがシリアルであるか、USBのハードウェアインターフェースであるか
 				if( TPControlUtility.DEVINFO2TYPE( device ) != (int)DeviceTypes.USB ) {
 					Utility.DbgLog("TPControlAPI(Error):SetDeviceID device does not support ID.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				//EEPROMを持っていない
 				if( dev.EEPROMEnable == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetDeviceID device don't have EEPROM.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				//ID変更要求
@@ -926,11 +926,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetDeviceID DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetDeviceID DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -966,7 +966,7 @@ namespace TPControlAPI {
                 conn = new IPCManager(false);
             } catch {
                 Utility.DbgLog("connection create error");
-                return -2147483647;
+                return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
                 
             }
 
@@ -997,7 +997,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
                     Utility.DbgLog("not found");
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.REGISTER_TOUCH_EVENT_NOTIFY, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -1006,11 +1006,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
                         Utility.ErrLogL("RegisterTouchEventNotify error");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
                     Utility.ErrLogL("RegisterTouchEventNotify exception[{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 			} finally {
@@ -1046,7 +1046,7 @@ namespace TPControlAPI {
                 conn = new IPCManager(false);
             } catch {
                 Utility.DbgLog("connection create error");
-                return -2147483647;
+                return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
             }
 
             Utility.DbgLog("connection create success");
@@ -1076,17 +1076,17 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
                     Utility.DbgLog("not found");
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.DEREGISTER_TOUCH_EVENT_NOTIFY, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
 				try {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch {
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 			} finally {
@@ -1116,7 +1116,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMData device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			try {
@@ -1124,7 +1124,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMData IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1149,13 +1149,13 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMData target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//EEPROMを持っていない
 				if( dev.EEPROMEnable == false ) {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMData device don't have EEPROM.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.GET_CAL_DATA, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -1164,15 +1164,15 @@ namespace TPControlAPI {
 					response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):GetEEPROMData DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 					if( response.ExValue == null || ( (object[])response.ExValue ).Length == 0 || ( (object[])response.ExValue )[0].GetType() != typeof( TPD_EEPROM_LOAD_DATA ) ) {
 						Utility.DbgLog("TPControlAPI(Error):GetEEPROMData return data nothing.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMData DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 				TPD_EEPROM_LOAD_DATA temp = (TPD_EEPROM_LOAD_DATA)( (object[])response.ExValue )[0];
@@ -1185,7 +1185,7 @@ namespace TPControlAPI {
 					pointCount = 9;
 				} else {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMData return point num invalid.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device));
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 				//要素数のみ取得
@@ -1198,7 +1198,7 @@ namespace TPControlAPI {
 				if( ( pointCount == 4 && data.Length < pointCount * 4 ) ||
 					( pointCount == 9 && data.Length < pointCount * 4 ) ) {
 					Utility.DbgLog("TPControlAPI(Error):GetEEPROMData data size is short.[type:{0}, id:{1}, point:{2}, size:{3}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length);
-					return -2147483630;
+					return ErrorCodes.TPER_REGISTRY_BUFFER_TOO_SMALL;
 				}
 
                 switch (pointCount)
@@ -1253,7 +1253,7 @@ namespace TPControlAPI {
                         catch (Exception e)
                         {
                             Utility.DbgLog("TPControlAPI(Error):GetEEPROMData data size is short.[type:{0}, id:{1}, point:{2}, size:{3}, message:{4}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length, e.Message);
-                            return -2147483630;
+                            return ErrorCodes.TPER_REGISTRY_BUFFER_TOO_SMALL;
                         }
 
                         break;
@@ -1308,7 +1308,7 @@ namespace TPControlAPI {
                             data[35] = temp.CAL_Y[12];
                         } catch (Exception e) {
                             Utility.DbgLog("TPControlAPI(Error):GetEEPROMData data size is short.[type:{0}, id:{1}, point:{2}, size:{3}, message:{4}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length, e.Message);
-                            return -2147483630;
+                            return ErrorCodes.TPER_REGISTRY_BUFFER_TOO_SMALL;
                         } 
 
                         break;
@@ -1339,19 +1339,19 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMData device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			//入力チェック
 			if( data == null ) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMData data is NULL.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device));
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 			//ポイント画数チェック
 			if( pointCount != 4 && pointCount != 5 && pointCount != 9 ) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMData args invalid.[type:{0}, id:{1}, pntCnt:{2}, dataLen:{3}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length);
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 			//バイト数チェック
@@ -1363,7 +1363,7 @@ namespace TPControlAPI {
 
 			if( data.Length < chkLength ) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMData size too short.[type:{0}, id:{1}, pntCnt:{2}, dataLen:{3}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length);
-				return -2147483630;
+				return ErrorCodes.TPER_REGISTRY_BUFFER_TOO_SMALL;
 			}
 
 			//値のチェック
@@ -1373,7 +1373,7 @@ namespace TPControlAPI {
 					data[i * 4 + 2] < 0 || 1023 < data[i * 4 + 2] ||
 					data[i * 4 + 3] < 0 || 1023 < data[i * 4 + 3] ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMData data is out of range.[type:{0}, id:{1}, pntCnt:{2}, dataLen:{3}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length);
-					return -2147483631;
+					return ErrorCodes.TPER_PARAMETER_INVALID;
 				}
 			}
 
@@ -1382,7 +1382,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetEEPROMData IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1408,7 +1408,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMData target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//EEPROMに書き込む値を作成
@@ -1422,7 +1422,7 @@ namespace TPControlAPI {
 						req.CAL_Y[i] = data[i * 4 + 3];
 					} catch (Exception) {
 						Utility.DbgLog("TPControlAPI(Error):SetEEPROMData args invalid.[type:{0}, id:{1}, pntCnt:{2}, dataLen:{3}]", TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), pointCount, data.Length);
-						return -2147483631;
+						return ErrorCodes.TPER_PARAMETER_INVALID;
 					}
 
 				}
@@ -1430,7 +1430,7 @@ namespace TPControlAPI {
 				//EEPROMを持っていない
 				if( dev.EEPROMEnable == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMData device don't have EEPROM.[type:{0}, id:{1}]", dev.Type, dev.ID);
-					return -2147483615;
+					return ErrorCodes.TPER_FUNCTION_NOT_SUPPORTED;
 				}
 
 				//データを書き込む
@@ -1440,11 +1440,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetEEPROMData DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetEEPROMData DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -1473,7 +1473,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMData device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 		    try {
@@ -1481,7 +1481,7 @@ namespace TPControlAPI {
 		    	conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):GetEEPROMData IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 		    Utility.DbgLog("connection create success");
@@ -1512,7 +1512,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
                     Utility.DbgLog("not found");
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.SEND_IOCTL_COMMAND, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -1520,13 +1520,13 @@ namespace TPControlAPI {
 					request.ExValue = new object[] { Request };
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 
 					CmdResult = (byte[])( (object[])response.ExValue )[0];
 
 				} catch {
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 			} finally {
@@ -1555,7 +1555,7 @@ namespace TPControlAPI {
 			try {
 				conn = new IPCManager(false);
 			} catch {
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1578,7 +1578,7 @@ namespace TPControlAPI {
 
 				//指定したデバイスが見当たらない
 				if( found == false ) {
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//エラー通知登録要求
@@ -1587,10 +1587,10 @@ namespace TPControlAPI {
 					request.ExValue = new object[] { handle };
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch {
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -1615,7 +1615,7 @@ namespace TPControlAPI {
 			try {
 				conn = new IPCManager(false);
 			} catch {
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1638,7 +1638,7 @@ namespace TPControlAPI {
 
 				//指定したデバイスが見当たらない
 				if( found == false ) {
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				//エラー通知解除要求
@@ -1646,10 +1646,10 @@ namespace TPControlAPI {
 				try {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch {
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -1673,7 +1673,7 @@ namespace TPControlAPI {
 
 			if( DeviceType.IsDefined( TPControlUtility.DEVINFO2TYPE( device ) ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):SetRightClickMode device type is out of range.[type:{0}]", TPControlUtility.DEVINFO2TYPE( device ));
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			// IPCサーバ接続
@@ -1681,7 +1681,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetRightClickMode IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1707,7 +1707,7 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetRightClickMode target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				DriverRequest request = new DriverRequest(DriverRequestMode.SET_RIGHT_CLICK_MODE_YES, (DeviceTypes)dev.Type, dev.ID, dev.UniqueCode);
@@ -1715,11 +1715,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetRightClickMode DriverRequest failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetRightClickMode DriverRequest exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -1746,12 +1746,12 @@ namespace TPControlAPI {
 
 			if( ( TPControlUtility.DEVINFO2TYPE( device ) != (int)DeviceTypes.SERIAL ) ) {
 				Utility.DbgLog("TPControlAPI(Error):SetComPortNo device type is out of range.[device:0x{0}, type:{1}, id:{2}, portNo:{3}]", device.ToString("X08"), TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), portNo);
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			if( ( portNo < -1 ) || ( 99 < portNo ) ) {
 				Utility.DbgLog("TPControlAPI(Error):SetComPortNo portNo is out of range.[device:0x{0}, type:{1}, id:{2}, portNo:{3}]", device.ToString("X08"), TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), portNo);
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 			try {
@@ -1759,7 +1759,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SetComPortNo IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 			try {
@@ -1784,14 +1784,14 @@ namespace TPControlAPI {
 				//指定したデバイスが見当たらない
 				if( found == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetComPortNo target device not found.[type:{0}, id:{1}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ));
-					return -2147483645;
+					return ErrorCodes.TPER_DEVICE_NOTFOUND;
 				}
 
 				// レジストリ情報取得
 				SerialRegistryRapper temp = new SerialRegistryRapper( TPControlUtility.DEVINFO2ID(device) );
 				if( temp.LoadRegistry() == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetComPortNo LoadRegistry Error.[device:0x{0}, type:{1}, id:{2}, portNo:{3}]", device.ToString("X08"), TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), portNo);
-					return -2147483644;
+					return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 				}
 
 				// レジストリ情報書込み
@@ -1802,7 +1802,7 @@ namespace TPControlAPI {
 				}
 				if( temp.WriteRegistry(false) == false ) {
 					Utility.DbgLog("TPControlAPI(Error):SetComPortNo WriteRegistry Error.[device:0x{0}, type:{1}, id:{2}, portNo:{3}]", device.ToString("X08"), TPControlUtility.DEVINFO2TYPE(device), TPControlUtility.DEVINFO2ID(device), portNo);
-					return -2147483643;
+					return ErrorCodes.TPER_REGISTRY_STORE_FAILED;
 				}
 
 				//ドライバリロード
@@ -1811,11 +1811,11 @@ namespace TPControlAPI {
 					DriverResponse response = conn.ExecRequest( request );
 					if( response == null || response.Result == false ) {
 						Utility.DbgLog("TPControlAPI(Error):SetComPortNo registry reload request failed.");
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SetComPortNo registry reload request exception.[message:{0}]", e.Message);
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 			} finally {
 				// IPCサーバ切断
@@ -1841,14 +1841,14 @@ namespace TPControlAPI {
 			if ((deviceID < 0) || (3 < deviceID)) {
 				Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble deviceID is out of range.[id:{0}, portNo:{1}, enable:{2}]", deviceID, portNo, enable);
 				// エラーコード発行
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 
 			if ((portNo < -1) || (99 < portNo)) {
 				Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble portNo is out of range.[id:{0}, portNo:{1}, enable:{2}]", deviceID, portNo, enable);
 				// エラーコード発行
-				return -2147483631;
+				return ErrorCodes.TPER_PARAMETER_INVALID;
 			}
 
 			try {
@@ -1856,7 +1856,7 @@ namespace TPControlAPI {
 				conn = new IPCManager(false);
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble IPC exception.[message:{0}]", e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 			}
 
 
@@ -1871,7 +1871,7 @@ namespace TPControlAPI {
 				SerialRegistryRapper temp = new SerialRegistryRapper(deviceID);
 				if (temp.LoadRegistry() == false) {
 					Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble LoadRegistry Error.[id:{0}, portNo:{1}, enable:{2}]", deviceID, portNo, enable);
-					return -2147483644;
+					return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 				}
 				oldFlag = temp.UsefulFlag;
 				oldPortName = temp.SerialPortName;
@@ -1887,7 +1887,7 @@ namespace TPControlAPI {
 				}
 				if (temp.WriteRegistry(false) == false) {
 					Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble WriteRegistry Error.[id:{0}, portNo:{1}, enable:{2}]", deviceID, portNo, enable);
-					return -2147483643;
+					return ErrorCodes.TPER_REGISTRY_STORE_FAILED;
 				}
 
 
@@ -1905,7 +1905,7 @@ namespace TPControlAPI {
 						temp.SerialPortName = oldPortName;
 						temp.WriteRegistry(false);
 
-						return -2147483646;
+						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):SerialDeviceEnalble registry reload request exception.[message:{0}]", e.Message);
@@ -1915,7 +1915,7 @@ namespace TPControlAPI {
 					temp.SerialPortName = oldPortName;
 					temp.WriteRegistry(false);
 
-					return -2147483646;
+					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 				}
 
 
@@ -1943,7 +1943,7 @@ namespace TPControlAPI {
 			Utility.DbgLog("TPControlAPI(Information):Device listup start.[type:{0}, num:{1}]", type, devNum);
 			if( DeviceType.IsDefined( type ) == false ) {
 				Utility.DbgLog("TPControlAPI(Error):Device listup type is out of range.[type:{0}]", type);
-				return -2147483645;
+				return ErrorCodes.TPER_DEVICE_NOTFOUND;
 			}
 
 			//作業用
@@ -1961,13 +1961,13 @@ namespace TPControlAPI {
 
 			} catch (Exception e) {
 				Utility.DbgLog("TPControlAPI(Error):Device listup DriverRequest exception.[type:{0}, message:{1}]", type, e.Message);
-				return -2147483647;
+				return ErrorCodes.TPER_SERVICE_CONNECT_ERROR;
 
 			}
 
 			if (response == null || !response.Result) {
 				Utility.DbgLog("TPControlAPI(Error):Device listup DriverRequest failed.[type:{0}]", type);
-				return -2147483646;
+				return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 			}
 
 			//機能のサポート状況により変動する値をリストにセットして引数返しに設定
