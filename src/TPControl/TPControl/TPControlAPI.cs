@@ -165,7 +165,7 @@ namespace TPControlAPI {
 							return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 						}
 						if( temp.DriverEnable == false ) {
-							statusCode = 1;
+							statusCode = DeviceStatus.DSTATE_DISABLE;
 							Utility.DbgLog("TPControlAPI(Information):GetDeviceStatus End.[type:{0}, id:{1}, status:{2}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ), statusCode);
 							return TPControlConstDef.TP_S_OK;
 						}
@@ -177,7 +177,7 @@ namespace TPControlAPI {
 							return ErrorCodes.TPER_REGISTRY_LOAD_FAILED;
 						}
 						if( temp2.DriverEnable == false ) {
-							statusCode = 1;
+							statusCode = DeviceStatus.DSTATE_DISABLE;
 							Utility.DbgLog("TPControlAPI(Information):GetDeviceStatus End.[type:{0}, id:{1}, status:{2}]", TPControlUtility.DEVINFO2TYPE( device ), TPControlUtility.DEVINFO2ID( device ), statusCode);
 							return TPControlConstDef.TP_S_OK;
 						}
