@@ -1355,10 +1355,10 @@ namespace TPControlAPI {
 			}
 
 			//バイト数チェック
-			int chkLength = 36;
+			int chkLength = GeneralDefine.EEPROMDataSize_9;
 			switch( pointCount ) {
-				case 4: chkLength = 16; break;
-				case 5: chkLength = 20; break;
+				case 4: chkLength = GeneralDefine.EEPROMDataSize_4; break;
+				case 5: chkLength = GeneralDefine.EEPROMDataSize_5; break;
 			}
 
 			if( data.Length < chkLength ) {
