@@ -192,7 +192,7 @@ namespace TPControlAPI {
 						Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus DriverRequest failed.");
 						return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
 					}
-					statusCode = (int)response.DeviceAct;
+					statusCode = response.DeviceAct;
 				} catch (Exception e) {
 					Utility.DbgLog("TPControlAPI(Error):GetDeviceStatus DriverRequest exception.[message:{0}]", e.Message);
 					return ErrorCodes.TPER_SERVICE_REQUEST_ERROR;
