@@ -7,7 +7,7 @@ namespace TPControl.Tests {
 	/// <summary>
 	/// 各APIの正常系(模擬サービス相手)
 	/// </summary>
-	public class JobTests : ServiceTest {
+	public class ApiTests : ServiceTest {
 		private const int USB0 = 0x00;
 		private const int USB1 = 0x01;
 
